@@ -10,7 +10,7 @@ using System.Xml;
 
 namespace DownloadOrganiser
 {
-	public class TexturePreview : Form
+	public class TexturePreview : LanguageForm
 	{
 		private System.Windows.Forms.PictureBox pictureBox1;
 		private uint majorVersion;
@@ -52,54 +52,6 @@ namespace DownloadOrganiser
 		public TexturePreview()
 		{
 			InitializeComponent();
-		}
-
-		public void loadLanguage(string langFile)
-		{
-			for(int n=0;n<this.Controls.Count;n++)
-			{
-				System.Console.WriteLine(n + " " + this.Controls[n].Text);
-				if(this.Controls[n].HasChildren)
-				{
-					for(int m=0;m<this.Controls[n].Controls.Count;m++)
-					{
-						System.Console.WriteLine("  " + m + " " + this.Controls[n].Controls[m].Text);
-					}
-				}
-			}
-			
-			XmlTextReader reader = new XmlTextReader (Application.StartupPath + "\\Languages\\"+langFile);
-			reader.XmlResolver = null;
-			while(reader.Read())
-			{
-				reader.MoveToElement();
-				if(reader.NodeType.ToString()=="Element")
-				{
-					if(reader.Name == "GuiTexturePreview")
-					{
-						int id = Convert.ToInt32(reader.GetAttribute("id"));
-						int child = Convert.ToInt32(reader.GetAttribute("child"));
-
-						if(id > -1 && id < 99)
-						{
-							if(child == -1)
-							{
-								this.Controls[id].Text = reader.ReadInnerXml();
-							}
-							else
-							{
-								this.Controls[id].Controls[child].Text = reader.ReadInnerXml();
-							}
-						}
-
-						if(id == -1 && child == -1)
-						{
-							this.Text = reader.ReadInnerXml();
-						}
-					}
-				}
-			}
-			reader.Close();
 		}
 
 		/// <summary>

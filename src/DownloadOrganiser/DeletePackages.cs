@@ -1,0 +1,13 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+
+namespace DownloadOrganiser
+{
+	// TEMPORARY compile shell, replaced by the real dialog.
+	public class DeletePackages : LanguageForm
+	{
+		public DDOForm frm1;
+		public ArrayList filesToDelete = new ArrayList();
+	}
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Windows.Forms;
+
+namespace DownloadOrganiser
+{
+	/// <summary>
+	/// The package grid. In browser style (the default) a click on a cell selects its whole row
+	/// and makes it current, Ctrl adding it to the selection, so the context menu acts on the
+	/// rows that were clicked.
+	/// </summary>
+	public class MyDataGrid : DataGrid
+	{
+		public bool disableBrowserStyleGrid = false;
+
+		protected override void OnMouseDown(MouseEventArgs e)
+		{
+			DataGrid.HitTestInfo hit = this.HitTest(e.X, e.Y);
+			if (this.disableBrowserStyleGrid || hit.Type != DataGrid.HitTestType.Cell)
+			{
+				base.OnMouseDown(e);
+				return;
+			}
+			if ((Control.ModifierKeys & Keys.Control) == 0)
+			{
+				this.ResetSelection();
+			}
+			this.CurrentCell = new DataGridCell(hit.Row, hit.Column);
+			this.Select(hit.Row);
+		}
+	}
+}
