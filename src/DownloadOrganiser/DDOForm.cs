@@ -1626,8 +1626,8 @@ namespace DownloadOrganiser
             DataGridTableStyle ts1 = new DataGridTableStyle();
             this.CopyDefaultTableStyle(this.dataGrid1,ts1);
 			ts1.MappingName = "packages";
-            ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[14], "ptype", this.getColumnSize(1, 100), 1));
-            ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[15], "filename", this.getColumnSize(0, 180), 0));
+            ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[14], "ptype", this.getColumnSize(0, 100), 1));
+            ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[15], "filename", this.getColumnSize(1, 180), 0));
             ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[16], "title", this.getColumnSize(2, 200), 2));
             ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[17], "description", this.getColumnSize(3, 300), 3));
             ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[18], "catalogPlacement", this.getColumnSize(4, 130), 4));
@@ -1640,19 +1640,16 @@ namespace DownloadOrganiser
             ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[22], "isBroken", 0, 8));
             if (this.fullDebugMode)
             {
-                ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[23], "ptype2", this.getColumnSize(9, 60), 9));
-                ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[24], "isOrphan", this.getColumnSize(10, 60), 10));
+                ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[23], "ptype2", this.getColumnSize(10, 60), 9));
+                ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[24], "isOrphan", this.getColumnSize(11, 60), 10));
             }
             else
             {
                 ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[23], "ptype2", 0, 9));
                 ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[24], "isOrphan", 0, 10));
             }
-            ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[25], "md5hash", this.getColumnSize(11, 300), 11));
-            // The column ids passed to CreateTextColumn also key the saved widths. The closing
-            // handler, however, saves widths by style position, which differs from these ids once
-            // the type column comes first.
-            ts1.GridColumnStyles.Add(this.CreateTextColumn("pID", "packages_Id", this.getColumnSize(12, 50), 12));
+            ts1.GridColumnStyles.Add(this.CreateTextColumn(this.guiStrings[25], "md5hash", this.getColumnSize(12, 300), 11));
+            ts1.GridColumnStyles.Add(this.CreateTextColumn("pID", "packages_Id", this.getColumnSize(13, 50), 12));
             t1 = System.DateTime.Now;
             ts = t1 - dts;
             Console.WriteLine(guiStrings[11] + " " + ts.ToString());

@@ -1124,7 +1124,7 @@ namespace DownloadOrganiser
 								int dataSize = 0;
 								string compflag = "";
 								
-								if( thisEntry.typeID == "AC4F8687" ) //Model Geometry
+								if( thisEntry.typeID == "AC4F8687" && polyCount == 0 ) //Model Geometry
 								{
 									if( debugMode ) Console.WriteLine( "    GMDC file" );
 									inputFile.Seek( (long) (chunkOffset + thisEntry.offset), SeekOrigin.Begin );
