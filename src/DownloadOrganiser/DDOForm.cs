@@ -2223,7 +2223,7 @@ namespace DownloadOrganiser
                 case "5":
                     // The path is made relative to the download folder; the caller adds the base
                     // path when truesize is 1.
-                    retVal.unused = inputRow["subfolder"].ToString() + '\\' + inputRow["filename"].ToString();
+                    retVal.unused = (inputRow["subfolder"].ToString() == "\xA0" ? "" : inputRow["subfolder"].ToString()) + '\\' + inputRow["filename"].ToString();
                     retVal.truesize = 1;
                     menuItem5.Enabled = true;
                     menuItem6.Enabled = true;
