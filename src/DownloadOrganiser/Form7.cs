@@ -1160,6 +1160,7 @@ namespace DownloadOrganiser
 
 		private void Form7_Resize(object sender, System.EventArgs e)
 		{
+			if (DX_Device == null) return; // Mono raises Resize from Show(), before the device exists
 			pictureBox1.Width = this.Width - 8;
 			pictureBox1.Height = this.Height - 154;
 			DX_Device.PresentationParameters.BackBufferHeight = pictureBox1.Height;
