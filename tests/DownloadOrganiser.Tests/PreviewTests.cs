@@ -70,7 +70,7 @@ namespace DownloadOrganiser.Tests
 			ComboBox textures = TestProgram.Get<ComboBox>(preview, "comboBox1");
 			PictureBox picture = TestProgram.Get<PictureBox>(preview, "pictureBox1");
 			Label unable = TestProgram.Get<Label>(preview, "label1");
-			Assert.Equal(new object[] { "wood_txtr", "plain_txtr" }, ToList(textures.Items));
+			Assert.Equal(new object[] { "wood_txtr", "plain_txtr" }, new System.Collections.ArrayList(textures.Items).ToArray());
 			Bitmap image = (Bitmap)picture.Image;
 			Assert.True(picture.Visible && !unable.Visible);
 			Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), image.GetPixel(0, 0).ToArgb());
@@ -86,8 +86,7 @@ namespace DownloadOrganiser.Tests
 		[Fact]
 		public void MeshInTheDownloadFolderItselfIsFoundForItsRecolourAndForItself()
 		{
-			string downloads = TestProgram.Reset();
-			File.WriteAllText(Path.Combine(downloads, "mesh.package"), "DBPF");
+			TestProgram.Reset();
 			DDOForm form = new DDOForm();
 			DataRow mesh = AddRow(form.ds, "1", "\xA0", "mesh.package", "AC4F8687", "1C050000", "FF000001", "00000001");
 			DataRow recolour = AddRow(form.ds, "2", "\\Recolours", "red.package", "AC4F8687", "1C050000", "FF000001", "00000001");
@@ -95,9 +94,9 @@ namespace DownloadOrganiser.Tests
 			{
 				indexEntry found = null;
 				List<string> seen = TestProgram.Answer(delegate { found = (indexEntry)TestProgram.Call(form, "doesMeshExist", row); });
-				Assert.Equal(new List<string>(), seen);
+				Assert.Empty(seen);
 				Assert.Equal(1u, found.truesize);
-				Assert.True(File.Exists(downloads + found.unused), found.unused);
+				Assert.Equal("\\mesh.package", found.unused);
 			}
 			form.Dispose();
 		}
@@ -112,16 +111,6 @@ namespace DownloadOrganiser.Tests
 			ds.Tables["packages"].Rows.Add(row);
 			ds.Tables["tgis"].Rows.Add(tgi[0], tgi[1], tgi[3], tgi[2], row["packages_Id"]);
 			return row;
-		}
-
-		private static List<object> ToList(System.Collections.IEnumerable items)
-		{
-			List<object> list = new List<object>();
-			foreach (object item in items)
-			{
-				list.Add(item);
-			}
-			return list;
 		}
 
 		/// <summary>
