@@ -33,6 +33,10 @@ namespace DownloadOrganiser.Tests
 			Directory.CreateDirectory(downloads);
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPath);
 			key.SetValue("baseInstall", downloads);
+			// Under the test host Application.StartupPath is the host's folder, where the program
+			// looks for Languages\<langFile>; name this folder's English.xml relative to it.
+			Uri languages = new Uri(Path.Combine(Application.StartupPath, "Languages") + "/");
+			key.SetValue("langFile", Uri.UnescapeDataString(languages.MakeRelativeUri(new Uri(Path.Combine(Environment.CurrentDirectory, "Languages", "English.xml"))).ToString()));
 			if (!firstRun)
 			{
 				key.SetValue("firstRun", true);
