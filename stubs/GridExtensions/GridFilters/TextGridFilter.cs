@@ -1,5 +1,5 @@
 // Stand-in for the GridExtensions TextGridFilter: the column as text LIKE the box's text, which
-// the caller has already escaped; an empty box (or none) filters nothing.
+// the caller has already escaped; an empty box, a lone "*" (or no box) filters nothing.
 using System.Windows.Forms;
 
 namespace GridExtensions.GridFilters
@@ -15,7 +15,7 @@ namespace GridExtensions.GridFilters
 
 		public override string GetFilter(string columnName)
 		{
-			if (this.textBox == null || this.textBox.Text.Length == 0)
+			if (this.textBox == null || this.textBox.Text.Length == 0 || this.textBox.Text == "*")
 			{
 				return "";
 			}
