@@ -1619,6 +1619,8 @@ namespace DownloadOrganiser
             {
                 this.statusBarPanel2.Text = this.guiStrings[12];
                 this.clearAndReloadDatabase();
+                // The scan empties the database by Reset, which makes new tables: bind to the new view.
+                cm = (CurrencyManager)this.BindingContext[this.dataGrid1.DataSource, this.dataGrid1.DataMember];
             }
             this.statusBarPanel2.Text = this.guiStrings[13];
             Console.WriteLine("Creating datagrid style...");
