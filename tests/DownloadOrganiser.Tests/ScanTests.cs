@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using static DownloadOrganiser.Tests.ResourceBuilder;
@@ -140,6 +142,27 @@ namespace DownloadOrganiser.Tests
 			Assert.Equal(5, GridCount(form));
 			Assert.Equal("5 packages", TestProgram.Get<StatusBarPanel>(form, "statusBarPanel1").Text);
 			Assert.True(File.Exists("PackageDB.xml"));
+			form.Close();
+		}
+
+		[Fact]
+		public void FirstStartClickMakesTheRowTheContextMenuActsOn()
+		{
+			string downloads = TestProgram.Reset();
+			foreach (string name in new[] { "a", "b", "c", "d" })
+			{
+				new PackageBuilder().Save(Path.Combine(downloads, name + ".package"));
+			}
+			DDOForm form = new DDOForm();
+			Start(form);
+
+			TestProgram.Press(form.dataGrid1, 2, MouseButtons.Left);
+
+			DataView view = (DataView)form.dataGrid1.DataSource;
+			Assert.Equal(new ArrayList { 2 }, form.GetSelectedRows(form.dataGrid1));
+			Assert.Equal(view[2]["filename"], form.dataGrid1[form.dataGrid1.CurrentRowIndex, 1]);
+			// No cell editor is left open over the browser-style grid.
+			Assert.DoesNotContain(form.dataGrid1.Controls.Cast<Control>(), c => c is TextBox && c.Visible);
 			form.Close();
 		}
 

@@ -58,6 +58,13 @@ namespace DownloadOrganiser.Tests
 			}
 		}
 
+		/// <summary>Presses a mouse button on a row's file name cell, through the grid's own mouse handling.</summary>
+		public static void Press(DataGrid grid, int row, MouseButtons button)
+		{
+			System.Drawing.Rectangle cell = grid.GetCellBounds(row, 1);
+			Call(grid, "OnMouseDown", new MouseEventArgs(button, 1, cell.X + 2, cell.Y + 2, 0));
+		}
+
 		public static T Get<T>(object target, string field)
 		{
 			return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
