@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -280,6 +281,28 @@ namespace DownloadOrganiser.Tests
 				}
 				Assert.Equal(new[] { "a1.package", "a2.package", "c1.package" }, marked);
 			}
+			form.Close();
+		}
+
+		[Fact]
+		public void RightClickOnASelectedRowKeepsTheSelectionAndOnAnotherRowSelectsIt()
+		{
+			DataSet ds = newDatabase("0");
+			foreach (string name in new[] { "a", "b", "c", "d" })
+			{
+				add(ds, name + ".package", "Clothing", 2, Root);
+			}
+			DDOForm form = start(ds);
+			TestProgram.Press(form.dataGrid1, 1, MouseButtons.Left);
+			form.dataGrid1.Select(3);
+
+			TestProgram.Press(form.dataGrid1, 3, MouseButtons.Right);
+			Assert.Equal(new ArrayList { 1, 3 }, form.GetSelectedRows(form.dataGrid1));
+			Assert.Equal(1, form.dataGrid1.CurrentRowIndex);
+
+			TestProgram.Press(form.dataGrid1, 2, MouseButtons.Right);
+			Assert.Equal(new ArrayList { 2 }, form.GetSelectedRows(form.dataGrid1));
+			Assert.Equal(2, form.dataGrid1.CurrentRowIndex);
 			form.Close();
 		}
 
