@@ -1618,13 +1618,9 @@ namespace DownloadOrganiser
             if (cm.Count == 0)
             {
                 this.statusBarPanel2.Text = this.guiStrings[12];
-                // Under Mono a read-only grid has no row yet when the scan adds the first package,
-                // fails to move onto it and from then on ignores every CurrentCell. The scan runs
-                // with the grid writable, as a re-scan from the menu does; binding the view again
-                // closes the cell editor that the grid's default columns opened meanwhile.
-                this.dataGrid1.ReadOnly = false;
                 this.clearAndReloadDatabase();
-                this.dataGrid1.ReadOnly = true;
+                // clearAndReloadDatabase moves onto the first package before the table style below
+                // exists; binding the view again closes the editor the default columns opened.
                 this.dataGrid1.DataSource = ds.Tables["packages"].DefaultView;
                 // The scan empties the database by Reset, which makes new tables: bind to the new view.
                 cm = (CurrencyManager)this.BindingContext[this.dataGrid1.DataSource, this.dataGrid1.DataMember];

@@ -284,15 +284,20 @@ namespace DownloadOrganiser.Tests
 			form.Close();
 		}
 
-		[Fact]
-		public void RightClickOnASelectedRowKeepsTheSelectionAndOnAnotherRowSelectsIt()
+		private DDOForm startWithFourPackages()
 		{
 			DataSet ds = newDatabase("0");
 			foreach (string name in new[] { "a", "b", "c", "d" })
 			{
 				add(ds, name + ".package", "Clothing", 2, Root);
 			}
-			DDOForm form = start(ds);
+			return start(ds);
+		}
+
+		[Fact]
+		public void RightClickOnASelectedRowKeepsTheSelectionAndOnAnotherRowSelectsIt()
+		{
+			DDOForm form = startWithFourPackages();
 			TestProgram.Press(form.dataGrid1, 1, MouseButtons.Left);
 			form.dataGrid1.Select(3);
 
@@ -303,6 +308,21 @@ namespace DownloadOrganiser.Tests
 			TestProgram.Press(form.dataGrid1, 2, MouseButtons.Right);
 			Assert.Equal(new ArrayList { 2 }, form.GetSelectedRows(form.dataGrid1));
 			Assert.Equal(2, form.dataGrid1.CurrentRowIndex);
+			form.Close();
+		}
+
+		[Fact]
+		public void AfterASearchEmptiedTheGridAClickMakesTheRowTheContextMenuActsOn()
+		{
+			DDOForm form = startWithFourPackages();
+			pick(form, "comboBox1", "(*)");
+			TestProgram.Get<TextBox>(form, "textBox2").Text = "zzz";
+			TestProgram.Call(form, "button1_Click", null, EventArgs.Empty);
+			TestProgram.Get<TextBox>(form, "textBox2").Text = "";
+			TestProgram.Call(form, "button1_Click", null, EventArgs.Empty);
+
+			TestProgram.Press(form.dataGrid1, 2, MouseButtons.Left);
+			Assert.Equal(((DataView)form.dataGrid1.DataSource)[2]["filename"], form.dataGrid1[form.dataGrid1.CurrentRowIndex, 1]);
 			form.Close();
 		}
 
