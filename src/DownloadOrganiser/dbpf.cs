@@ -267,6 +267,10 @@ namespace DownloadOrganiser
 						}
 					}
 				}
+
+				//Free memory
+				readFile.Close();
+				inputFile.Close();
 			}
 		}
 		
@@ -295,7 +299,8 @@ namespace DownloadOrganiser
 				readFile.Close();
 				inputFile.Close();
 			}
-			else
+			//A truncated or malformed header or index throws: the package is broken and the file is freed
+			else try
 			{
 				//Yep, valid DBPF - start reading in metadata in sequence exactly as defined in SDK
 				majorVersion = readFile.ReadUInt32();
@@ -392,7 +397,8 @@ namespace DownloadOrganiser
 				for( int i = 0;i < (long) indexCount;i++ )
 				{
 					indexEntry newEntry = new indexEntry();
-					if( majorVersion == 2 )
+					//Index types 6 and 7 fix the type (and group) for every entry; the others store them per entry
+					if( majorVersion == 2 && ( indexMajorVersion == 6 || indexMajorVersion == 7 ) )
 					{
 						if( indexMajorVersion == 6 )
 						{
@@ -1366,12 +1372,21 @@ namespace DownloadOrganiser
 					{
 						Console.WriteLine( this.filename );
 						Console.WriteLine( ex.Message );
+						isBroken = true;
 					}
 
 					//Free memory
 					readFile.Close();
 					inputFile.Close();
 				}
+			}
+			catch( Exception ex )
+			{
+				Console.WriteLine( this.filename );
+				Console.WriteLine( ex.Message );
+				isBroken = true;
+				readFile.Close();
+				inputFile.Close();
 			}
 		}
 

@@ -207,9 +207,12 @@ namespace DownloadOrganiser.Tests
 		[Fact]
 		public void ProcessObjectsPackageReadsGuidsAndMeshLinks()
 		{
-			DBPF d1 = Parser(Save(ObjectMesh(false).Add(OBJD, 0x7F000001, 0x41A8, 0, Objd(0x5678CDEF), true)));
+			string path = Save(ObjectMesh(false).Add(OBJD, 0x7F000001, 0x41A8, 0, Objd(0x5678CDEF), true));
+			DBPF d1 = Parser(path);
 
 			d1.processObjectsPackage();
+
+			new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 
 			Assert.Equal(new object[] { "1234ABCD", "5678CDEF" }, d1.guidData.ToArray());
 			List<string> links = new List<string>();
@@ -275,6 +278,26 @@ namespace DownloadOrganiser.Tests
 			Assert.Equal("Food|0|||0|False", Kind(Load(new PackageBuilder().Add(BHAV, 1, 1, 0, new byte[8]).Add(GLOB, 1, 2, 0, Glob("Food_Globals")))));
 			PackageBuilder hair = new PackageBuilder().Add(GMDC, 1, 2, 0, Gmdc(3)).Add(GMND, 1, 3, 0, Gmnd(1, 2, "n")).Add(SHPE, 1, 4, 0, Shpe("i", "hair"));
 			Assert.Equal("Hair Mesh|3|||1|False|FC6EB1F7 00000001 00000000 00000004", Kind(Load(hair)));
+			// A version 2 package whose index (type 5) keeps each entry's type and group.
+			string path = Save(new PackageBuilder());
+			File.WriteAllBytes(path, Bytes(System.Text.Encoding.ASCII.GetBytes("DBPF"), 2u, 0u, new byte[24], 1u, new byte[24], 68u,
+				5u, 0u, BHAV, 1u, 1u, 104u, 8u, 8u, (ushort)0, (ushort)0, new byte[8]));
+			DBPF d1 = Parser(path);
+			d1.loadFile(path, false);
+			Assert.Equal("Hack or Global Mod|4|||0|False", Kind(d1));
+		}
+
+		[Fact]
+		public void ATruncatedPackageIsMarkedBrokenAndLetGo()
+		{
+			string path = Save(new PackageBuilder());
+			File.WriteAllBytes(path, System.Text.Encoding.ASCII.GetBytes("DBPF\x01\0\0\0"));
+			DBPF d1 = Parser(path);
+
+			d1.loadFile(path, false);
+
+			Assert.True(d1.isBroken);
+			new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		}
 
 		[Fact]
