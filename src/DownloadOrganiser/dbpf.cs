@@ -1898,7 +1898,7 @@ namespace DownloadOrganiser
 			if( yu != "FFFF0001" )
 			//If the first bytes are not "FFFF", then we assume this is the number of references instead of the version.
 			{
-				indexCount = System.Convert.ToUInt32( yu );
+				indexCount = System.Convert.ToUInt32( yu, 16 );
 				for( int i = 0; i < indexCount; i++ )
 				{
 					newEntry = new indexEntry();
@@ -3278,7 +3278,7 @@ namespace DownloadOrganiser
 
 						//Describe the category flags
 						int[] categoryFlags = new int[ 1 ];
-						categoryFlags[ 0 ] = System.Convert.ToInt32( xmlCategory );
+						int.TryParse( xmlCategory, out categoryFlags[ 0 ] );
 						BitArray categoryBits = new BitArray( categoryFlags );
 						if( categoryBits[ 0 ] && categoryBits[ 1 ] && categoryBits[ 2 ] )
 							xmlCatalog = xmlCatalog + xmlCatalogSortTypes[ 84 ] + " ";
@@ -3388,7 +3388,7 @@ namespace DownloadOrganiser
 					break;
 				}
 				//This definition overrides some of the above
-				if( xmlType == "modelMaterial" && ( xmlCategory != xmlCategoryTypes[ 3 ] || xmlCategory != xmlCategoryTypes[ 1 ] || xmlCategory != xmlCategoryTypes[ 2 ] ) )
+				if( xmlType == "modelMaterial" && ( xmlCategory != xmlCategoryTypes[ 3 ] && xmlCategory != xmlCategoryTypes[ 1 ] && xmlCategory != xmlCategoryTypes[ 2 ] ) )
 				{
 					string baseText = "Recolour of ";
 					if( title == "" )
