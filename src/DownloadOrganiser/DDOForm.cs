@@ -1765,9 +1765,9 @@ namespace DownloadOrganiser
                                 row.Delete();
                                 // Deleting a row that has not been accepted yet (Added state)
                                 // removes it from Rows, so x is stepped back to revisit the same
-                                // index. A row that was loaded and accepted stays in Rows in
-                                // Deleted state, and the step-back then revisits it.
-                                x--;
+                                // index. A row that was accepted (after the first scan) stays in
+                                // Rows in Deleted state, so x moves on past it.
+                                if (row.RowState == DataRowState.Detached) x--;
                                 deletedPos += 1;
                                 doAdd = false;
                             }

@@ -345,6 +345,22 @@ namespace DownloadOrganiser.Tests
 		}
 
 		[Fact]
+		public void FirstStartRemovesAPackageWhoseFileWentAwayDuringTheScan()
+		{
+			this.downloads = TestProgram.Reset();
+			new PackageBuilder().Save(Path.Combine(this.downloads, "kept.package"));
+			new PackageBuilder().Save(Path.Combine(this.downloads, "gone.package"));
+			DDOForm form = new DDOForm();
+			TestProgram.Answer(() => form.Show(), scan =>
+			{
+				TestProgram.Get<Button>(scan, "button2").PerformClick();
+				File.Delete(Path.Combine(this.downloads, "gone.package"));
+			});
+			Assert.Equal(new[] { "kept.package" }, shown(form));
+			form.Close();
+		}
+
+		[Fact]
 		public void SavedDatabaseAndColumnWidthsComeBackAfterARestart()
 		{
 			DataSet ds = newDatabase("0");
