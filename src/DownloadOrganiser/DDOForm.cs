@@ -1166,23 +1166,33 @@ namespace DownloadOrganiser
         {
             Console.WriteLine(this.textBox2.Text);
             string searchText = this.textBox2.Text;
-            // The search ORs the filename, title and description filters together. The operator is
-            // put back to AND right after the refresh so the other filters keep combining
-            // normally.
-            this.dataGridFilterExtender1.Operator = LogicalOperators.Or;
-            if (this.checkBox1.Checked) this.textBox3.Text = "*" + searchText + "*";
-            if (this.checkBox2.Checked) this.textBox4.Text = "*" + searchText + "*";
-            if (this.checkBox3.Checked) this.textBox5.Text = "*" + searchText + "*";
+            // The text is matched as it is: brackets and quotes are escaped as for the sub-folder
+            // filter, and so are LIKE's wildcards.
+            string pattern = "*" + searchText.Replace("]", "[]]").Replace("[", "[[]").Replace("[[]]]", "[]]").Replace("*", "[*]").Replace("%", "[%]").Replace("'", "''") + "*";
+            // The search ORs the filename, title and description filters together, within the
+            // sub-folder, date, broken and orphan filters still chosen: each ticked field is
+            // refreshed on its own, ANDed with those, and the view keeps the rows any of them kept.
             textBox6.Text = "";
             textBox1.Text = "";
             this.dataGridFilterExtender1.RefreshFilters();
-            this.dataGridFilterExtender1.Operator = LogicalOperators.And;
+            string rowFilter = "";
+            if (this.checkBox1.Checked) rowFilter = this.searchField(this.textBox3, pattern, rowFilter);
+            if (this.checkBox2.Checked) rowFilter = this.searchField(this.textBox4, pattern, rowFilter);
+            if (this.checkBox3.Checked) rowFilter = this.searchField(this.textBox5, pattern, rowFilter);
+            if (rowFilter != "") ((DataView)this.dataGrid1.DataSource).RowFilter = rowFilter;
             //reset fields
             this.textBox2.Text = searchText;
-            // The hidden filter boxes are emptied only after RefreshFilters has applied them.
-            this.textBox3.Text = "";
-            this.textBox4.Text = "";
-            this.textBox5.Text = "";
+        }
+        // Applies one search field's hidden filter box with the other filters, empties the box
+        // again and ORs the rows that refresh kept onto rowFilter (an empty row filter, left when
+        // the filters could not be applied, keeps every row).
+        private string searchField(TextBox field, string pattern, string rowFilter)
+        {
+            field.Text = pattern;
+            this.dataGridFilterExtender1.RefreshFilters();
+            field.Text = "";
+            string kept = ((DataView)this.dataGrid1.DataSource).RowFilter;
+            return (rowFilter == "" ? "" : rowFilter + " OR ") + "(" + (kept == "" ? "true" : kept) + ")";
         }
         private DataRow getDataRow(int rowNumber) 
         {

@@ -1,7 +1,7 @@
 // Stand-in for the GridExtensions DataGridFilterExtender component: RefreshFilters makes one
 // filter per column of the grid's table style (on its first call, through FilterFactory), joins
-// their criteria with Operator and sets them as RowFilter of the DataView the grid shows. The
-// other properties are only held.
+// their criteria with AND and sets them as RowFilter of the DataView the grid shows. The other
+// properties are only held.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -21,7 +21,6 @@ namespace GridExtensions
 		private DefaultGridFilterFactory filterFactory = new DefaultGridFilterFactory();
 		private bool filterTextVisible;
 		private GridMode gridMode;
-		private LogicalOperators logicalOperator;
 		private List<KeyValuePair<string, GridFilterBase>> filters;
 
 		public DataGridFilterExtender(IContainer container)
@@ -71,12 +70,6 @@ namespace GridExtensions
 			set { this.gridMode = value; }
 		}
 
-		public LogicalOperators Operator
-		{
-			get { return this.logicalOperator; }
-			set { this.logicalOperator = value; }
-		}
-
 		public void BeginInit()
 		{
 		}
@@ -105,14 +98,13 @@ namespace GridExtensions
 					this.filters.Add(new KeyValuePair<string, GridFilterBase>(column.MappingName, this.filterFactory.CreateGridFilter(column.MappingName)));
 				}
 			}
-			string joiner = this.logicalOperator == LogicalOperators.Or ? " OR " : " AND ";
 			string rowFilter = "";
 			foreach (KeyValuePair<string, GridFilterBase> filter in this.filters)
 			{
 				string criterion = filter.Value.GetFilter(filter.Key);
 				if (criterion.Length > 0)
 				{
-					rowFilter += (rowFilter.Length > 0 ? joiner : "") + "(" + criterion + ")";
+					rowFilter += (rowFilter.Length > 0 ? " AND " : "") + "(" + criterion + ")";
 				}
 			}
 			try

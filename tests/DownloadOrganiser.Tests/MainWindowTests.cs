@@ -122,10 +122,12 @@ namespace DownloadOrganiser.Tests
 			DataSet ds = newDatabase("0");
 			add(ds, "red_chair.package", "Object Mesh", 1, Root)["title"] = "Chair";
 			add(ds, "lamp.package", "Object Mesh", 1, Root)["title"] = "Red Lamp";
-			add(ds, "rug.package", "Object Mesh", 1, Root)["description"] = "a red rug";
+			add(ds, "rug.package", "Object Mesh", 1, Root)["description"] = "Bob's red rug";
 			add(ds, "blue.package", "Object Mesh", 1, Root);
+			add(ds, "red_old.package", "Object Mesh", 1, "\\Old");
 			DDOForm form = start(ds);
-			pick(form, "comboBox1", "(*)");
+			// The search looks only within the sub-folder chosen.
+			pick(form, "comboBox1", Root);
 			TestProgram.Get<TextBox>(form, "textBox2").Text = "red";
 			TestProgram.Call(form, "button1_Click", null, EventArgs.Empty);
 			Assert.Equal(new[] { "lamp.package", "red_chair.package", "rug.package" }, shown(form));
@@ -140,6 +142,9 @@ namespace DownloadOrganiser.Tests
 				TestProgram.Call(form, "_tbTextColumn_KeyPress", null, new KeyPressEventArgs('\r'));
 				Assert.Equal(new[] { found[x] }, shown(form));
 			}
+			TestProgram.Get<TextBox>(form, "textBox2").Text = "Bob's";
+			TestProgram.Call(form, "button1_Click", null, EventArgs.Empty);
+			Assert.Equal(new[] { "rug.package" }, shown(form));
 			TestProgram.Get<TextBox>(form, "textBox2").Text = "";
 			TestProgram.Call(form, "button1_Click", null, EventArgs.Empty);
 			Assert.Equal(4, shown(form).Count);
