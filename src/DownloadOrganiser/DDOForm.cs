@@ -181,12 +181,12 @@ namespace DownloadOrganiser
                 langFile = "English.xml";
             }
 
-            // If even English.xml is missing, Close is called but execution still continues into
-            // the reader below.
+            // If even English.xml is missing, the form is closed without reading any texts.
             if (!File.Exists(Application.StartupPath + "\\Languages\\" + langFile))
             {
                 MessageBox.Show("Couldn't load Language file... exiting!");
                 this.Close();
+                return;
             }
             XmlTextReader r = new XmlTextReader(Application.StartupPath + "\\Languages\\" + langFile);
             while (r.Read())
@@ -1035,7 +1035,9 @@ namespace DownloadOrganiser
             Application.EnableVisualStyles();
             // DoEvents runs before the form exists so the visual styles take effect first.
             Application.DoEvents();
-			Application.Run(new DDOForm());
+			DDOForm form = new DDOForm();
+			// The form has closed itself when no language file could be read.
+			if (!form.IsDisposed) Application.Run(form);
 			
 		}
 
@@ -1075,20 +1077,20 @@ namespace DownloadOrganiser
                         {
                             if (rowNum % 2 == 0)
                             {
-                                backBrush = new SolidBrush(Color.LightSalmon);
+                                backBrush = Brushes.LightSalmon;
                             }
                             else
                             {
-                                backBrush = new SolidBrush(Color.Salmon);
+                                backBrush = Brushes.Salmon;
                             }
                         }
                         if (s == this.careerOrMajor)
                         {
-                            backBrush = new SolidBrush(Color.Moccasin);
+                            backBrush = Brushes.Moccasin;
                         }
                         if (s == this.duplicate)
                         {
-                            backBrush = new SolidBrush(Color.Yellow);
+                            backBrush = Brushes.Yellow;
                         }
                     }
                 }
@@ -1250,7 +1252,8 @@ namespace DownloadOrganiser
 			this.ds.Clear();
 			this.ds.AcceptChanges();
 			this.ds.Reset();
-			FileStream aFile = new FileStream("Helpers\\PackageDB.xsd", FileMode.Open, FileAccess.Read, FileShare.Read);
+			// The schema is searched for in Helpers first, then in the working directory, as the constructor does.
+			FileStream aFile = new FileStream((File.Exists("Helpers\\PackageDB.xsd") ? "Helpers\\" : "") + "PackageDB.xsd", FileMode.Open, FileAccess.Read, FileShare.Read);
 			ds.ReadXmlSchema(aFile);
 			aFile.Close();
 			FileStream aFile1 = new FileStream("PackageDB.xml", FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -1267,7 +1270,7 @@ namespace DownloadOrganiser
             comboBox1.Items.Clear();
             // After Reset the schema is read again and saved. saveDatabase skips the write when no
             // packages remain.
-            FileStream aFile = new FileStream("Helpers\\PackageDB.xsd", FileMode.Open, FileAccess.Read, FileShare.Read);
+            FileStream aFile = new FileStream((File.Exists("Helpers\\PackageDB.xsd") ? "Helpers\\" : "") + "PackageDB.xsd", FileMode.Open, FileAccess.Read, FileShare.Read);
             ds.ReadXmlSchema(aFile);
             aFile.Close();
             this.saveDatabase();
@@ -1452,7 +1455,9 @@ namespace DownloadOrganiser
                 Console.WriteLine(basepath + subfolder + "\\" + filename);
                 // The package is opened with its associated program through the shell.
                 Process p = Process.Start(basepath + subfolder + "\\" + filename);
-                p.CloseMainWindow();
+                // Only this Process component is let go (none when the shell reused a running
+                // program); the program it started stays open.
+                if (p != null) p.Close();
             }
         }
 
@@ -1833,9 +1838,11 @@ namespace DownloadOrganiser
             if (regKey.GetValue("columnSize_" + columnId) != null)
             {
                 int result= Convert.ToInt32(regKey.GetValue("columnSize_" + columnId));
+                regKey.Close();
                 return result;
             }
-            else return defaultSize;
+            regKey.Close();
+            return defaultSize;
         }
 		private void sysTray_DoubleClick(object sender, EventArgs e)
 		{
@@ -2073,6 +2080,7 @@ namespace DownloadOrganiser
                 // getColumnSize.
                 regKey.SetValue("columnSize_" + x, this.dataGrid1.TableStyles[0].GridColumnStyles[x].Width.ToString());
             }
+            regKey.Close();
         }
 
         private void checkBox5_CheckedChanged(object sender, System.EventArgs e)
