@@ -105,7 +105,7 @@ namespace DownloadOrganiser
 				readFile.Close();
 				inputFile.Close();
 			}
-			else
+			else try
 			{
 				//Yep, valid DBPF - start reading in metadata in sequence exactly as defined in SDK
 				majorVersion = readFile.ReadUInt32();
@@ -267,8 +267,10 @@ namespace DownloadOrganiser
 						}
 					}
 				}
-
-				//Free memory
+			}
+			finally
+			{
+				//Free memory, whether or not the package could be read
 				readFile.Close();
 				inputFile.Close();
 			}
