@@ -1567,6 +1567,7 @@ namespace DownloadOrganiser
                 // appears on the very first launch.
                 regKey.SetValue("firstRun", true);
             }
+            regKey.Close();
             /* Create a default icon */
 
 			this.menuItem17.Visible=false;
@@ -1989,6 +1990,7 @@ namespace DownloadOrganiser
                 this.fullDebugMode = false;
                 regKey.SetValue("fullDebugMode", "0");
             }
+            regKey.Close();
         }
         private void saveRegistryKeys()
         {
@@ -2587,9 +2589,12 @@ namespace DownloadOrganiser
             {
                 if (regKey.GetValue("GameLocation_"+GameName).ToString() != "")
                 {
-                    return regKey.GetValue("GameLocation_"+GameName).ToString();
+                    string location = regKey.GetValue("GameLocation_"+GameName).ToString();
+                    regKey.Close();
+                    return location;
                 }
             }
+            regKey.Close();
             return "";
         }
         private void scanForOrphans()
