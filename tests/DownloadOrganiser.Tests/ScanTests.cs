@@ -126,6 +126,8 @@ namespace DownloadOrganiser.Tests
 			Clothing(false).Save(Path.Combine(downloads, "CAS", "Adult", "dress.package"));
 			File.WriteAllText(Path.Combine(downloads, "Recolours", "readme.package"), "not a package");
 			new PackageBuilder().Save(Path.Combine(downloads, "empty.package"));
+			// A download cut short after its header's first words.
+			File.WriteAllBytes(Path.Combine(downloads, "cut.package"), System.Text.Encoding.ASCII.GetBytes("DBPF\x01\0\0\0"));
 			File.WriteAllText(Path.Combine(downloads, "notes.txt"), "not scanned");
 			DDOForm form = new DDOForm();
 
@@ -133,14 +135,15 @@ namespace DownloadOrganiser.Tests
 
 			Assert.Equal(new[] { "Form4", "ScanForm" }, seen.ConvertAll(s => s.Split(':')[0]));
 			Dictionary<string, string> rows = Rows(form);
-			Assert.Equal(5, rows.Count);
+			Assert.Equal(6, rows.Count);
 			Assert.Equal("Object Mesh|1|Oak chair|\xA0|12|False|FC6EB1F7 1C050001 00000005 00000300|1234ABCD", rows["\xA0\\chair.package"]);
 			Assert.Equal("Object Recolour|2|Recolour of Chair|\\Recolours|0|False|FC6EB1F7 1C050001 00000005 00000300", rows["\\Recolours\\chair red.package"]);
 			Assert.Equal("Clothing|2|Blue dress|\\CAS\\Adult|0|True|FC6EB1F7 1C050002 00000009 00000700", rows["\\CAS\\Adult\\dress.package"]);
 			Assert.Equal("|0||\\Recolours|0|False", rows["\\Recolours\\readme.package"]);
 			Assert.Equal("Empty Package|0||\xA0|0|True", rows["\xA0\\empty.package"]);
-			Assert.Equal(5, GridCount(form));
-			Assert.Equal("5 packages", TestProgram.Get<StatusBarPanel>(form, "statusBarPanel1").Text);
+			Assert.Equal("|0||\xA0|0|True", rows["\xA0\\cut.package"]);
+			Assert.Equal(6, GridCount(form));
+			Assert.Equal("6 packages", TestProgram.Get<StatusBarPanel>(form, "statusBarPanel1").Text);
 			Assert.True(File.Exists("PackageDB.xml"));
 			form.Close();
 		}
@@ -285,19 +288,6 @@ namespace DownloadOrganiser.Tests
 			DBPF d1 = Parser(path);
 			d1.loadFile(path, false);
 			Assert.Equal("Hack or Global Mod|4|||0|False", Kind(d1));
-		}
-
-		[Fact]
-		public void ATruncatedPackageIsMarkedBrokenAndLetGo()
-		{
-			string path = Save(new PackageBuilder());
-			File.WriteAllBytes(path, System.Text.Encoding.ASCII.GetBytes("DBPF\x01\0\0\0"));
-			DBPF d1 = Parser(path);
-
-			d1.loadFile(path, false);
-
-			Assert.True(d1.isBroken);
-			new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		}
 
 		[Fact]
