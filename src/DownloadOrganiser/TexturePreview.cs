@@ -247,6 +247,8 @@ namespace DownloadOrganiser
 				}
 				else if(indexData.Count == 0)
 				{
+					reader.Close();
+					input.Close();
 					return false;
 				}
 				else
@@ -315,6 +317,8 @@ namespace DownloadOrganiser
 									}
 									else
 									{
+										reader.Close();
+										input.Close();
 										return readTXTRchunk(reader2, false, addToList);
 									}
 								}
@@ -329,7 +333,10 @@ namespace DownloadOrganiser
 									}
 									else
 									{
-										return readTXTRchunk(reader, false, addToList);
+										bool loaded = readTXTRchunk(reader, false, addToList);
+										reader.Close();
+										input.Close();
+										return loaded;
 									}
 								}
 								break;
@@ -338,6 +345,8 @@ namespace DownloadOrganiser
 						}
 					}
 				}
+				reader.Close();
+				input.Close();
 				return true;
 			}
 		}

@@ -80,6 +80,20 @@ namespace DownloadOrganiser.Tests
 			Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), image.GetPixel(3, 3).ToArgb());
 			textures.SelectedIndex = 1;
 			Assert.True(unable.Visible && !picture.Visible);
+			// The preview has let go of the package.
+			new FileStream(package, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+			preview.Close();
+		}
+
+		[Fact]
+		public void TexturePreviewLetsGoOfAPackageWithoutTextures()
+		{
+			string package = Path.Combine(TestProgram.Reset(), "chair.package");
+			new PackageBuilder().Add(Gmdc, 0x1C050000, 0xFF000001, 1, MeshResource()).Save(package);
+			TexturePreview preview = new TexturePreview();
+			preview.recolourPackage = package;
+			preview.startRender();
+			new FileStream(package, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 			preview.Close();
 		}
 
