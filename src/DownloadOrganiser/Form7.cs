@@ -422,6 +422,7 @@ namespace DownloadOrganiser
 			fs = new FileStream("log.txt",FileMode.Create,FileAccess.Write);
 			sw = new StreamWriter(fs);
 			Console.SetOut(sw);
+			try {
 
 			uint version_major		= readFile.ReadUInt16();
 			uint version_minor		= readFile.ReadUInt16();
@@ -558,6 +559,13 @@ namespace DownloadOrganiser
 			sw.Close();
 			fs.Close();
 			Console.WriteLine("Done");
+			} catch {
+				// A read that fails, as in a chunk cut short, still gives the console back and closes the log.
+				Console.SetOut(tmp);
+				sw.Close();
+				fs.Close();
+				throw;
+			}
 		}
 
 		private void readGMDCchunkData(BinaryReader readFile, bool addToList) {

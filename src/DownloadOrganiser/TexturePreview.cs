@@ -398,6 +398,8 @@ namespace DownloadOrganiser
 
 			TextWriter oldOut = Console.Out;
 			Console.SetOut(m_streamWriter);  
+			try
+			{
 
 			UInt16 majorversAF = readFile.ReadUInt16();
 			UInt16 minorversAF = readFile.ReadUInt16();
@@ -562,6 +564,15 @@ namespace DownloadOrganiser
 			Console.WriteLine("Done");
 
 			return true;
+			}
+			catch
+			{
+				// A read that fails, as in a chunk cut short, still gives the console back and closes the log.
+				Console.SetOut(oldOut);
+				m_streamWriter.Close();
+				fs.Close();
+				throw;
+			}
 		}
 
 		private static byte[] Uncompress(byte[] data, uint targetSize, int offset)

@@ -59,9 +59,13 @@ namespace DownloadOrganiser.Tests
 			string package = Path.Combine(TestProgram.Reset(), "wood.package");
 			// One DXT1 block: colours red and blue, the first row using indices 0, 1, 2, 3.
 			byte[] block = new byte[] { 0x00, 0xF8, 0x1F, 0x00, 0xE4, 0, 0, 0 };
+			// The same texture with its last eight bytes cut off.
+			byte[] broken = TextureResource("broken_txtr", 4, block);
+			Array.Resize(ref broken, broken.Length - 8);
 			new PackageBuilder()
 				.Add(Txtr, 0x1C050000, 1, 0, TextureResource("wood_txtr", 4, block), true)
 				.Add(Txtr, 0x1C050000, 2, 0, TextureResource("plain_txtr", 6, new byte[32]))
+				.Add(Txtr, 0x1C050000, 3, 0, broken, true)
 				.Save(package);
 			TexturePreview preview = new TexturePreview();
 			preview.recolourPackage = package;
@@ -70,7 +74,7 @@ namespace DownloadOrganiser.Tests
 			ComboBox textures = TestProgram.Get<ComboBox>(preview, "comboBox1");
 			PictureBox picture = TestProgram.Get<PictureBox>(preview, "pictureBox1");
 			Label unable = TestProgram.Get<Label>(preview, "label1");
-			Assert.Equal(new object[] { "wood_txtr", "plain_txtr" }, new System.Collections.ArrayList(textures.Items).ToArray());
+			Assert.Equal(new object[] { "wood_txtr", "plain_txtr", "broken_txtr" }, new System.Collections.ArrayList(textures.Items).ToArray());
 			Bitmap image = (Bitmap)picture.Image;
 			Assert.True(picture.Visible && !unable.Visible);
 			Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), image.GetPixel(0, 0).ToArgb());
@@ -80,6 +84,9 @@ namespace DownloadOrganiser.Tests
 			Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), image.GetPixel(3, 3).ToArgb());
 			textures.SelectedIndex = 1;
 			Assert.True(unable.Visible && !picture.Visible);
+			Assert.Throws<EndOfStreamException>(delegate { textures.SelectedIndex = 2; });
+			textures.SelectedIndex = 0;
+			Assert.True(picture.Visible && !unable.Visible);
 			// The preview has let go of the package.
 			new FileStream(package, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 			preview.Close();
