@@ -412,6 +412,7 @@ namespace DownloadOrganiser
 				}
 
 			}
+			readFile.Close();
 			return true;
 		}
 

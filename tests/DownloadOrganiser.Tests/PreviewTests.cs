@@ -51,6 +51,7 @@ namespace DownloadOrganiser.Tests
 			}
 			Assert.Empty(errors);
 			Assert.Equal(new string[] { "body (FaceCount=1, VertexCount=3)" }, groups);
+			new FileStream(package, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		}
 
 		[Fact]
