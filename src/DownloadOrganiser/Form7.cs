@@ -1188,6 +1188,7 @@ namespace DownloadOrganiser
 
 		private void checkedListBox1_SelectedIndexChanged(object sender, System.EventArgs e) {
 			// Change visibility in list
+			if (checkedListBox1.SelectedIndex == -1) return; // the list was cleared for another mesh
 			myGMDC.model[checkedListBox1.SelectedIndex].visible = 
 				checkedListBox1.GetItemChecked(checkedListBox1.SelectedIndex);
 
@@ -1300,6 +1301,8 @@ namespace DownloadOrganiser
 			meshSearch = (indexEntry) gmdcList[comboBox1.SelectedIndex];
 
 			loadGMDC(meshPackage, false);
+			vertexDeclaration();
+			indexDeclaration();
 		}
 
 		private void menuItem4_Click(object sender, System.EventArgs e)

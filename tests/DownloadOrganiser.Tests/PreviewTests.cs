@@ -21,7 +21,10 @@ namespace DownloadOrganiser.Tests
 		public void RenderWindowListsTheMeshGroupsWithTheirCounts()
 		{
 			string package = Path.Combine(TestProgram.Reset(), "chair.package");
-			new PackageBuilder().Add(Gmdc, 0x1C050000, 0xFF000001, 1, MeshResource(), true).Save(package);
+			new PackageBuilder()
+				.Add(Gmdc, 0x1C050000, 0xFF000001, 1, MeshResource("body"), true)
+				.Add(Gmdc, 0x1C050000, 0xFF000002, 1, MeshResource("seat", "back"), true)
+				.Save(package);
 			List<Exception> errors = new List<Exception>();
 			ThreadExceptionEventHandler onError = delegate(object sender, ThreadExceptionEventArgs e) { errors.Add(e.Exception); };
 			Application.ThreadException += onError;
@@ -40,7 +43,16 @@ namespace DownloadOrganiser.Tests
 					{
 						groups.Add(item.ToString());
 					}
-					form.Close();
+					try
+					{
+						// The other mesh, with two groups, is chosen and its first frame drawn.
+						TestProgram.Get<ComboBox>(form, "comboBox1").SelectedIndex = 1;
+						TestProgram.Call(form, "Render");
+					}
+					finally
+					{
+						form.Close();
+					}
 				};
 				closer.Start();
 				form.startRender();
@@ -97,7 +109,7 @@ namespace DownloadOrganiser.Tests
 		public void TexturePreviewLetsGoOfAPackageWithoutTextures()
 		{
 			string package = Path.Combine(TestProgram.Reset(), "chair.package");
-			new PackageBuilder().Add(Gmdc, 0x1C050000, 0xFF000001, 1, MeshResource()).Save(package);
+			new PackageBuilder().Add(Gmdc, 0x1C050000, 0xFF000001, 1, MeshResource("body")).Save(package);
 			TexturePreview preview = new TexturePreview();
 			preview.recolourPackage = package;
 			preview.startRender();
@@ -157,10 +169,10 @@ namespace DownloadOrganiser.Tests
 		}
 
 		/// <summary>
-		/// A version 4 GMDC: positions, normals and UVs for three vertices, one linkage, one group
-		/// "body" with one triangle, no bones and no subsets.
+		/// A version 4 GMDC: positions, normals and UVs for three vertices, one linkage, a group of
+		/// each given name with one triangle, no bones and no subsets.
 		/// </summary>
-		private static byte[] MeshResource()
+		private static byte[] MeshResource(params string[] groups)
 		{
 			MemoryStream stream = new MemoryStream();
 			BinaryWriter w = Rcol(stream, Gmdc, "cGeometryDataContainer", 4, "chair_tslocator_gmdc");
@@ -175,13 +187,16 @@ namespace DownloadOrganiser.Tests
 			Shorts(w);
 			Shorts(w);
 			Shorts(w);
-			w.Write(1u);
-			w.Write(2u);
-			w.Write(0u);
-			w.Write("body");
-			Shorts(w, 0, 1, 2);
-			w.Write(-1);
-			Shorts(w);
+			w.Write((uint)groups.Length);
+			foreach (string group in groups)
+			{
+				w.Write(2u);
+				w.Write(0u);
+				w.Write(group);
+				Shorts(w, 0, 1, 2);
+				w.Write(-1);
+				Shorts(w);
+			}
 			w.Write(new byte[16]);
 			return stream.ToArray();
 		}
