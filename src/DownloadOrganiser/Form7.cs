@@ -246,8 +246,8 @@ namespace DownloadOrganiser
 				presentParams.EnableAutoDepthStencil = true;
 				presentParams.AutoDepthStencilFormat = DepthFormat.D16;
 
-				// Create the DirectX Device
-				DX_Device = new Microsoft.DirectX.Direct3D.Device(0, DeviceType.Hardware, this.pictureBox1, CreateFlags.HardwareVertexProcessing, presentParams );
+				// Create the DirectX Device once; a resize resets it and sets its states again
+				if (DX_Device == null) DX_Device = new Microsoft.DirectX.Direct3D.Device(0, DeviceType.Hardware, this.pictureBox1, CreateFlags.HardwareVertexProcessing, presentParams );
 				DX_Device.RenderState.CullMode = Cull.CounterClockwise;
 				DX_Device.RenderState.Lighting = false;
 				DX_Device.RenderState.ZBufferEnable = true;
@@ -976,6 +976,8 @@ namespace DownloadOrganiser
 		public void vertexDeclaration() {
 				if (DX_Device==null) return;
 
+				foreach (VertexBuffer oldVertexBuffer in vbuff) oldVertexBuffer.Dispose();
+				foreach (IndexBuffer oldIndexBuffer in ibuff) oldIndexBuffer.Dispose();
 				vbuff.Clear();
 				ibuff.Clear();
 

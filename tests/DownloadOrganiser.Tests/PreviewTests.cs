@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.DirectX.Direct3D;
 using Xunit;
 
 namespace DownloadOrganiser.Tests
@@ -29,6 +30,8 @@ namespace DownloadOrganiser.Tests
 			ThreadExceptionEventHandler onError = delegate(object sender, ThreadExceptionEventArgs e) { errors.Add(e.Exception); };
 			Application.ThreadException += onError;
 			List<string> groups = new List<string>();
+			Device[] devices = new Device[2];
+			VertexBuffer drawn = null;
 			try
 			{
 				Form7 form = new Form7();
@@ -45,6 +48,11 @@ namespace DownloadOrganiser.Tests
 					}
 					try
 					{
+						// A resize keeps the device and lets go of the buffers drawn from before.
+						devices[0] = TestProgram.Get<Device>(form, "DX_Device");
+						drawn = (VertexBuffer)devices[0].StreamSources[0];
+						form.Width += 40;
+						devices[1] = TestProgram.Get<Device>(form, "DX_Device");
 						// The other mesh, with two groups, is chosen and its first frame drawn.
 						TestProgram.Get<ComboBox>(form, "comboBox1").SelectedIndex = 1;
 						TestProgram.Call(form, "Render");
@@ -63,6 +71,8 @@ namespace DownloadOrganiser.Tests
 			}
 			Assert.Empty(errors);
 			Assert.Equal(new string[] { "body (FaceCount=1, VertexCount=3)" }, groups);
+			Assert.Same(devices[0], devices[1]);
+			Assert.Null(drawn.Data);
 			new FileStream(package, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for the renderer's VertexBuffer (Microsoft.DirectX.Direct3D): keeps what it is given and
-// the data set into it; draws nothing.
+// the data set into it until it is disposed; draws nothing.
 using System;
 
 namespace Microsoft.DirectX.Direct3D
@@ -27,6 +27,11 @@ namespace Microsoft.DirectX.Direct3D
 		public void SetData(object data, int lockAtOffset, LockFlags flags)
 		{
 			this.Data = data;
+		}
+
+		public void Dispose()
+		{
+			this.Data = null;
 		}
 	}
 }
