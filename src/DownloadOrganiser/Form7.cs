@@ -1096,7 +1096,7 @@ namespace DownloadOrganiser
 				}
 
 				// Set first model
-				comboBox1.SelectedIndex = 0;
+				if (comboBox1.Items.Count > 0) comboBox1.SelectedIndex = 0;
 			
 				try {
 
@@ -1267,7 +1267,7 @@ namespace DownloadOrganiser
 		}
 
 		private void pictureBox1_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e) {
-			if (last != null) {
+			if (last != null && camera != null) { // no camera if the package did not load
 				int dx = e.X - last.X;
 				int dy = e.Y - last.Y;
 

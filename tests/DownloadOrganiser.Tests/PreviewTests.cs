@@ -77,6 +77,37 @@ namespace DownloadOrganiser.Tests
 		}
 
 		[Fact]
+		public void RenderWindowOpensWithoutAMeshAndIgnoresTheMouseWhenNothingLoaded()
+		{
+			string folder = TestProgram.Reset();
+			string textures = Path.Combine(folder, "wood.package");
+			new PackageBuilder().Add(Txtr, 0x1C050000, 1, 0, TextureResource("wood_txtr", 6, new byte[32])).Save(textures);
+			Form7 form = new Form7();
+			form.meshPackage = textures;
+			form.recolourPackage = textures;
+			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
+			closer.Interval = 100;
+			closer.Tick += delegate(object sender, EventArgs e)
+			{
+				closer.Stop();
+				form.Close();
+			};
+			closer.Start();
+			form.startRender();
+
+			string notes = Path.Combine(folder, "notes.package");
+			File.WriteAllText(notes, "not a package");
+			form = new Form7();
+			form.meshPackage = notes;
+			form.recolourPackage = notes;
+			form.startRender();
+			PictureBox picture = TestProgram.Get<PictureBox>(form, "pictureBox1");
+			TestProgram.Call(picture, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
+			TestProgram.Call(picture, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 9, 9, 0));
+			form.Close();
+		}
+
+		[Fact]
 		public void TexturePreviewDecodesDxt1AndShowsTheLabelForOtherFormats()
 		{
 			string package = Path.Combine(TestProgram.Reset(), "wood.package");
