@@ -749,13 +749,13 @@ namespace DownloadOrganiser
 				myGMDC.raw.P4.transformData				= new DBPFClasses.transformDataChunk[myGMDC.raw.P4.transformCount];
 				for (int i = 0 ; i < myGMDC.raw.P4.transformCount ; i++ ) {
 					myGMDC.raw.P4.transformData[i]		= new DBPFClasses.transformDataChunk();
-					myGMDC.raw.P4.transformData[i].q1	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].q2	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].q3	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].q4	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].tx	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].ty	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].tz	= (float)readFile.ReadUInt32();
+					myGMDC.raw.P4.transformData[i].q1	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].q2	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].q3	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].q4	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].tx	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].ty	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].tz	= readFile.ReadSingle();
 				}
 
 				myGMDC.raw.P4.numNames					= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
@@ -776,7 +776,7 @@ namespace DownloadOrganiser
 					myGMDC.raw.P4.vertexList				= new float[myGMDC.raw.P4.vertexCount*3];
 					for (int i = 0 ; i < myGMDC.raw.P4.vertexCount * 3 ; i++ ) {
 						myGMDC.raw.P4.vertexList[i] = 0.0f;
-						myGMDC.raw.P4.vertexList[i]			= (float)readFile.ReadUInt32();
+						myGMDC.raw.P4.vertexList[i]			= readFile.ReadSingle();
 					}
 					myGMDC.raw.P4.faceList					= new short[myGMDC.raw.P4.faceCount];
 					for (int i = 0 ; i < myGMDC.raw.P4.faceCount ; i++ ) {
