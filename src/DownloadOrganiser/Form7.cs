@@ -246,8 +246,8 @@ namespace DownloadOrganiser
 				presentParams.EnableAutoDepthStencil = true;
 				presentParams.AutoDepthStencilFormat = DepthFormat.D16;
 
-				// Create the DirectX Device
-				DX_Device = new Microsoft.DirectX.Direct3D.Device(0, DeviceType.Hardware, this.pictureBox1, CreateFlags.HardwareVertexProcessing, presentParams );
+				// Create the DirectX Device once; a resize resets it and sets its states again
+				if (DX_Device == null) DX_Device = new Microsoft.DirectX.Direct3D.Device(0, DeviceType.Hardware, this.pictureBox1, CreateFlags.HardwareVertexProcessing, presentParams );
 				DX_Device.RenderState.CullMode = Cull.CounterClockwise;
 				DX_Device.RenderState.Lighting = false;
 				DX_Device.RenderState.ZBufferEnable = true;
@@ -412,6 +412,7 @@ namespace DownloadOrganiser
 				}
 
 			}
+			readFile.Close();
 			return true;
 		}
 
@@ -422,6 +423,7 @@ namespace DownloadOrganiser
 			fs = new FileStream("log.txt",FileMode.Create,FileAccess.Write);
 			sw = new StreamWriter(fs);
 			Console.SetOut(sw);
+			try {
 
 			uint version_major		= readFile.ReadUInt16();
 			uint version_minor		= readFile.ReadUInt16();
@@ -558,6 +560,13 @@ namespace DownloadOrganiser
 			sw.Close();
 			fs.Close();
 			Console.WriteLine("Done");
+			} catch {
+				// A read that fails, as in a chunk cut short, still gives the console back and closes the log.
+				Console.SetOut(tmp);
+				sw.Close();
+				fs.Close();
+				throw;
+			}
 		}
 
 		private void readGMDCchunkData(BinaryReader readFile, bool addToList) {
@@ -740,13 +749,13 @@ namespace DownloadOrganiser
 				myGMDC.raw.P4.transformData				= new DBPFClasses.transformDataChunk[myGMDC.raw.P4.transformCount];
 				for (int i = 0 ; i < myGMDC.raw.P4.transformCount ; i++ ) {
 					myGMDC.raw.P4.transformData[i]		= new DBPFClasses.transformDataChunk();
-					myGMDC.raw.P4.transformData[i].q1	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].q2	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].q3	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].q4	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].tx	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].ty	= (float)readFile.ReadUInt32();
-					myGMDC.raw.P4.transformData[i].tz	= (float)readFile.ReadUInt32();
+					myGMDC.raw.P4.transformData[i].q1	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].q2	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].q3	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].q4	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].tx	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].ty	= readFile.ReadSingle();
+					myGMDC.raw.P4.transformData[i].tz	= readFile.ReadSingle();
 				}
 
 				myGMDC.raw.P4.numNames					= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
@@ -767,7 +776,7 @@ namespace DownloadOrganiser
 					myGMDC.raw.P4.vertexList				= new float[myGMDC.raw.P4.vertexCount*3];
 					for (int i = 0 ; i < myGMDC.raw.P4.vertexCount * 3 ; i++ ) {
 						myGMDC.raw.P4.vertexList[i] = 0.0f;
-						myGMDC.raw.P4.vertexList[i]			= (float)readFile.ReadUInt32();
+						myGMDC.raw.P4.vertexList[i]			= readFile.ReadSingle();
 					}
 					myGMDC.raw.P4.faceList					= new short[myGMDC.raw.P4.faceCount];
 					for (int i = 0 ; i < myGMDC.raw.P4.faceCount ; i++ ) {
@@ -967,6 +976,8 @@ namespace DownloadOrganiser
 		public void vertexDeclaration() {
 				if (DX_Device==null) return;
 
+				foreach (VertexBuffer oldVertexBuffer in vbuff) oldVertexBuffer.Dispose();
+				foreach (IndexBuffer oldIndexBuffer in ibuff) oldIndexBuffer.Dispose();
 				vbuff.Clear();
 				ibuff.Clear();
 
@@ -1085,7 +1096,7 @@ namespace DownloadOrganiser
 				}
 
 				// Set first model
-				comboBox1.SelectedIndex = 0;
+				if (comboBox1.Items.Count > 0) comboBox1.SelectedIndex = 0;
 			
 				try {
 
@@ -1179,6 +1190,7 @@ namespace DownloadOrganiser
 
 		private void checkedListBox1_SelectedIndexChanged(object sender, System.EventArgs e) {
 			// Change visibility in list
+			if (checkedListBox1.SelectedIndex == -1) return; // the list was cleared for another mesh
 			myGMDC.model[checkedListBox1.SelectedIndex].visible = 
 				checkedListBox1.GetItemChecked(checkedListBox1.SelectedIndex);
 
@@ -1255,7 +1267,7 @@ namespace DownloadOrganiser
 		}
 
 		private void pictureBox1_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e) {
-			if (last != null) {
+			if (last != null && camera != null) { // no camera if the package did not load
 				int dx = e.X - last.X;
 				int dy = e.Y - last.Y;
 
@@ -1291,6 +1303,8 @@ namespace DownloadOrganiser
 			meshSearch = (indexEntry) gmdcList[comboBox1.SelectedIndex];
 
 			loadGMDC(meshPackage, false);
+			vertexDeclaration();
+			indexDeclaration();
 		}
 
 		private void menuItem4_Click(object sender, System.EventArgs e)

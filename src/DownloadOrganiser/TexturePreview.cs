@@ -247,6 +247,8 @@ namespace DownloadOrganiser
 				}
 				else if(indexData.Count == 0)
 				{
+					reader.Close();
+					input.Close();
 					return false;
 				}
 				else
@@ -315,6 +317,8 @@ namespace DownloadOrganiser
 									}
 									else
 									{
+										reader.Close();
+										input.Close();
 										return readTXTRchunk(reader2, false, addToList);
 									}
 								}
@@ -329,7 +333,10 @@ namespace DownloadOrganiser
 									}
 									else
 									{
-										return readTXTRchunk(reader, false, addToList);
+										bool loaded = readTXTRchunk(reader, false, addToList);
+										reader.Close();
+										input.Close();
+										return loaded;
 									}
 								}
 								break;
@@ -338,6 +345,8 @@ namespace DownloadOrganiser
 						}
 					}
 				}
+				reader.Close();
+				input.Close();
 				return true;
 			}
 		}
@@ -389,6 +398,8 @@ namespace DownloadOrganiser
 
 			TextWriter oldOut = Console.Out;
 			Console.SetOut(m_streamWriter);  
+			try
+			{
 
 			UInt16 majorversAF = readFile.ReadUInt16();
 			UInt16 minorversAF = readFile.ReadUInt16();
@@ -553,6 +564,15 @@ namespace DownloadOrganiser
 			Console.WriteLine("Done");
 
 			return true;
+			}
+			catch
+			{
+				// A read that fails, as in a chunk cut short, still gives the console back and closes the log.
+				Console.SetOut(oldOut);
+				m_streamWriter.Close();
+				fs.Close();
+				throw;
+			}
 		}
 
 		private static byte[] Uncompress(byte[] data, uint targetSize, int offset)

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.DirectX.Direct3D;
 using Xunit;
 
 namespace DownloadOrganiser.Tests
@@ -21,11 +22,16 @@ namespace DownloadOrganiser.Tests
 		public void RenderWindowListsTheMeshGroupsWithTheirCounts()
 		{
 			string package = Path.Combine(TestProgram.Reset(), "chair.package");
-			new PackageBuilder().Add(Gmdc, 0x1C050000, 0xFF000001, 1, MeshResource(), true).Save(package);
+			new PackageBuilder()
+				.Add(Gmdc, 0x1C050000, 0xFF000001, 1, MeshResource("body"), true)
+				.Add(Gmdc, 0x1C050000, 0xFF000002, 1, MeshResource("seat", "back"), true)
+				.Save(package);
 			List<Exception> errors = new List<Exception>();
 			ThreadExceptionEventHandler onError = delegate(object sender, ThreadExceptionEventArgs e) { errors.Add(e.Exception); };
 			Application.ThreadException += onError;
 			List<string> groups = new List<string>();
+			Device[] devices = new Device[2];
+			VertexBuffer drawn = null;
 			try
 			{
 				Form7 form = new Form7();
@@ -40,7 +46,21 @@ namespace DownloadOrganiser.Tests
 					{
 						groups.Add(item.ToString());
 					}
-					form.Close();
+					try
+					{
+						// A resize keeps the device and lets go of the buffers drawn from before.
+						devices[0] = TestProgram.Get<Device>(form, "DX_Device");
+						drawn = (VertexBuffer)devices[0].StreamSources[0];
+						form.Width += 40;
+						devices[1] = TestProgram.Get<Device>(form, "DX_Device");
+						// The other mesh, with two groups, is chosen and its first frame drawn.
+						TestProgram.Get<ComboBox>(form, "comboBox1").SelectedIndex = 1;
+						TestProgram.Call(form, "Render");
+					}
+					finally
+					{
+						form.Close();
+					}
 				};
 				closer.Start();
 				form.startRender();
@@ -51,6 +71,40 @@ namespace DownloadOrganiser.Tests
 			}
 			Assert.Empty(errors);
 			Assert.Equal(new string[] { "body (FaceCount=1, VertexCount=3)" }, groups);
+			Assert.Same(devices[0], devices[1]);
+			Assert.Null(drawn.Data);
+			new FileStream(package, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+		}
+
+		[Fact]
+		public void RenderWindowOpensWithoutAMeshAndIgnoresTheMouseWhenNothingLoaded()
+		{
+			string folder = TestProgram.Reset();
+			string textures = Path.Combine(folder, "wood.package");
+			new PackageBuilder().Add(Txtr, 0x1C050000, 1, 0, TextureResource("wood_txtr", 6, new byte[32])).Save(textures);
+			Form7 form = new Form7();
+			form.meshPackage = textures;
+			form.recolourPackage = textures;
+			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
+			closer.Interval = 100;
+			closer.Tick += delegate(object sender, EventArgs e)
+			{
+				closer.Stop();
+				form.Close();
+			};
+			closer.Start();
+			form.startRender();
+
+			string notes = Path.Combine(folder, "notes.package");
+			File.WriteAllText(notes, "not a package");
+			form = new Form7();
+			form.meshPackage = notes;
+			form.recolourPackage = notes;
+			form.startRender();
+			PictureBox picture = TestProgram.Get<PictureBox>(form, "pictureBox1");
+			TestProgram.Call(picture, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
+			TestProgram.Call(picture, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 9, 9, 0));
+			form.Close();
 		}
 
 		[Fact]
@@ -59,9 +113,13 @@ namespace DownloadOrganiser.Tests
 			string package = Path.Combine(TestProgram.Reset(), "wood.package");
 			// One DXT1 block: colours red and blue, the first row using indices 0, 1, 2, 3.
 			byte[] block = new byte[] { 0x00, 0xF8, 0x1F, 0x00, 0xE4, 0, 0, 0 };
+			// The same texture with its last eight bytes cut off.
+			byte[] broken = TextureResource("broken_txtr", 4, block);
+			Array.Resize(ref broken, broken.Length - 8);
 			new PackageBuilder()
 				.Add(Txtr, 0x1C050000, 1, 0, TextureResource("wood_txtr", 4, block), true)
 				.Add(Txtr, 0x1C050000, 2, 0, TextureResource("plain_txtr", 6, new byte[32]))
+				.Add(Txtr, 0x1C050000, 3, 0, broken, true)
 				.Save(package);
 			TexturePreview preview = new TexturePreview();
 			preview.recolourPackage = package;
@@ -70,7 +128,7 @@ namespace DownloadOrganiser.Tests
 			ComboBox textures = TestProgram.Get<ComboBox>(preview, "comboBox1");
 			PictureBox picture = TestProgram.Get<PictureBox>(preview, "pictureBox1");
 			Label unable = TestProgram.Get<Label>(preview, "label1");
-			Assert.Equal(new object[] { "wood_txtr", "plain_txtr" }, new System.Collections.ArrayList(textures.Items).ToArray());
+			Assert.Equal(new object[] { "wood_txtr", "plain_txtr", "broken_txtr" }, new System.Collections.ArrayList(textures.Items).ToArray());
 			Bitmap image = (Bitmap)picture.Image;
 			Assert.True(picture.Visible && !unable.Visible);
 			Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), image.GetPixel(0, 0).ToArgb());
@@ -80,6 +138,23 @@ namespace DownloadOrganiser.Tests
 			Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), image.GetPixel(3, 3).ToArgb());
 			textures.SelectedIndex = 1;
 			Assert.True(unable.Visible && !picture.Visible);
+			Assert.Throws<EndOfStreamException>(delegate { textures.SelectedIndex = 2; });
+			textures.SelectedIndex = 0;
+			Assert.True(picture.Visible && !unable.Visible);
+			// The preview has let go of the package.
+			new FileStream(package, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+			preview.Close();
+		}
+
+		[Fact]
+		public void TexturePreviewLetsGoOfAPackageWithoutTextures()
+		{
+			string package = Path.Combine(TestProgram.Reset(), "chair.package");
+			new PackageBuilder().Add(Gmdc, 0x1C050000, 0xFF000001, 1, MeshResource("body")).Save(package);
+			TexturePreview preview = new TexturePreview();
+			preview.recolourPackage = package;
+			preview.startRender();
+			new FileStream(package, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 			preview.Close();
 		}
 
@@ -135,10 +210,10 @@ namespace DownloadOrganiser.Tests
 		}
 
 		/// <summary>
-		/// A version 4 GMDC: positions, normals and UVs for three vertices, one linkage, one group
-		/// "body" with one triangle, no bones and no subsets.
+		/// A version 4 GMDC: positions, normals and UVs for three vertices, one linkage, a group of
+		/// each given name with one triangle, no bones and no subsets.
 		/// </summary>
-		private static byte[] MeshResource()
+		private static byte[] MeshResource(params string[] groups)
 		{
 			MemoryStream stream = new MemoryStream();
 			BinaryWriter w = Rcol(stream, Gmdc, "cGeometryDataContainer", 4, "chair_tslocator_gmdc");
@@ -153,13 +228,16 @@ namespace DownloadOrganiser.Tests
 			Shorts(w);
 			Shorts(w);
 			Shorts(w);
-			w.Write(1u);
-			w.Write(2u);
-			w.Write(0u);
-			w.Write("body");
-			Shorts(w, 0, 1, 2);
-			w.Write(-1);
-			Shorts(w);
+			w.Write((uint)groups.Length);
+			foreach (string group in groups)
+			{
+				w.Write(2u);
+				w.Write(0u);
+				w.Write(group);
+				Shorts(w, 0, 1, 2);
+				w.Write(-1);
+				Shorts(w);
+			}
 			w.Write(new byte[16]);
 			return stream.ToArray();
 		}
