@@ -18,6 +18,33 @@ namespace DownloadOrganiser.Tests
 		private const uint Gmdc = 0xAC4F8687;
 		private const uint Txtr = 0x1C4A276C;
 
+		/// <summary>
+		/// Opens the render window on a package; once its render loop runs, hands the window to
+		/// whileOpen, then closes it.
+		/// </summary>
+		private static void RenderAndClose(string package, Action<Form7> whileOpen)
+		{
+			Form7 form = new Form7();
+			form.meshPackage = package;
+			form.recolourPackage = package;
+			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
+			closer.Interval = 100;
+			closer.Tick += delegate(object sender, EventArgs e)
+			{
+				closer.Stop();
+				try
+				{
+					whileOpen(form);
+				}
+				finally
+				{
+					form.Close();
+				}
+			};
+			closer.Start();
+			form.startRender();
+		}
+
 		[Fact]
 		public void RenderWindowListsTheMeshGroupsWithTheirCounts()
 		{
@@ -34,36 +61,21 @@ namespace DownloadOrganiser.Tests
 			VertexBuffer drawn = null;
 			try
 			{
-				Form7 form = new Form7();
-				form.meshPackage = package;
-				form.recolourPackage = package;
-				System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
-				closer.Interval = 100;
-				closer.Tick += delegate(object sender, EventArgs e)
+				RenderAndClose(package, delegate(Form7 form)
 				{
-					closer.Stop();
 					foreach (object item in TestProgram.Get<CheckedListBox>(form, "checkedListBox1").Items)
 					{
 						groups.Add(item.ToString());
 					}
-					try
-					{
-						// A resize keeps the device and lets go of the buffers drawn from before.
-						devices[0] = TestProgram.Get<Device>(form, "DX_Device");
-						drawn = (VertexBuffer)devices[0].StreamSources[0];
-						form.Width += 40;
-						devices[1] = TestProgram.Get<Device>(form, "DX_Device");
-						// The other mesh, with two groups, is chosen and its first frame drawn.
-						TestProgram.Get<ComboBox>(form, "comboBox1").SelectedIndex = 1;
-						TestProgram.Call(form, "Render");
-					}
-					finally
-					{
-						form.Close();
-					}
-				};
-				closer.Start();
-				form.startRender();
+					// A resize keeps the device and lets go of the buffers drawn from before.
+					devices[0] = TestProgram.Get<Device>(form, "DX_Device");
+					drawn = (VertexBuffer)devices[0].StreamSources[0];
+					form.Width += 40;
+					devices[1] = TestProgram.Get<Device>(form, "DX_Device");
+					// The other mesh, with two groups, is chosen and its first frame drawn.
+					TestProgram.Get<ComboBox>(form, "comboBox1").SelectedIndex = 1;
+					TestProgram.Call(form, "Render");
+				});
 			}
 			finally
 			{
@@ -82,22 +94,11 @@ namespace DownloadOrganiser.Tests
 			string folder = TestProgram.Reset();
 			string textures = Path.Combine(folder, "wood.package");
 			new PackageBuilder().Add(Txtr, 0x1C050000, 1, 0, TextureResource("wood_txtr", 6, new byte[32])).Save(textures);
-			Form7 form = new Form7();
-			form.meshPackage = textures;
-			form.recolourPackage = textures;
-			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
-			closer.Interval = 100;
-			closer.Tick += delegate(object sender, EventArgs e)
-			{
-				closer.Stop();
-				form.Close();
-			};
-			closer.Start();
-			form.startRender();
+			RenderAndClose(textures, delegate(Form7 opened) { });
 
 			string notes = Path.Combine(folder, "notes.package");
 			File.WriteAllText(notes, "not a package");
-			form = new Form7();
+			Form7 form = new Form7();
 			form.meshPackage = notes;
 			form.recolourPackage = notes;
 			form.startRender();
