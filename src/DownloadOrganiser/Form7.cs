@@ -573,18 +573,18 @@ namespace DownloadOrganiser
 			myGMDC.generalHeader						= new DBPFClasses.gmdcGeneralHeader();
 			myGMDC.generalHeader.language				= readFile.ReadInt16();
 			myGMDC.generalHeader.stringFormat			= readFile.ReadInt16();
-			myGMDC.generalHeader.repeatCount			= (uint)readFile.ReadUInt32();
-			myGMDC.generalHeader.indexValue				= (uint)readFile.ReadUInt32();
+			myGMDC.generalHeader.repeatCount			= readFile.ReadUInt32();
+			myGMDC.generalHeader.indexValue				= readFile.ReadUInt32();
 			myGMDC.generalHeader.fileType				= readFile.ReadUInt32().ToString("X8");
 
 			myGMDC.blockHeader							= new DBPFClasses.gmdcBlockHeader();
 			myGMDC.blockHeader.cGeometryDataContainer	= readFile.ReadString();
 			Console.WriteLine("GMDC name: " + myGMDC.blockHeader.cGeometryDataContainer);
 			myGMDC.blockHeader.blockID					= readFile.ReadUInt32().ToString("X8");
-			myGMDC.blockHeader.version					= (uint)readFile.ReadUInt32();
+			myGMDC.blockHeader.version					= readFile.ReadUInt32();
 			myGMDC.blockHeader.cSGResource				= readFile.ReadString();
-			myGMDC.blockHeader.resourceID				= (uint)readFile.ReadUInt32();
-			myGMDC.blockHeader.resourceVersion			= (uint)readFile.ReadUInt32();
+			myGMDC.blockHeader.resourceID				= readFile.ReadUInt32();
+			myGMDC.blockHeader.resourceVersion			= readFile.ReadUInt32();
 			myGMDC.blockHeader.filename					= readFile.ReadString();
 			
 			Console.WriteLine("resourceName: " + myGMDC.blockHeader.cSGResource);
@@ -594,20 +594,20 @@ namespace DownloadOrganiser
 				comboBox1.Items.Add(myGMDC.blockHeader.filename);
 			} else {
 				myGMDC.raw						= new DBPFClasses.gmdcRaw();
-				myGMDC.raw.p1count				= CheckCount(readFile, (uint)readFile.ReadUInt32(), 4);
+				myGMDC.raw.p1count				= CheckCount(readFile, readFile.ReadUInt32(), 4);
 				myGMDC.raw.P1					= new DBPFClasses.gmdcP1[myGMDC.raw.p1count];
 
 				Console.WriteLine("Element count: " + myGMDC.raw.p1count);
 				for (int i = 0 ; i < myGMDC.raw.p1count ; i++ ) {
 					myGMDC.raw.P1[i]			= new DBPFClasses.gmdcP1();
-					myGMDC.raw.P1[i].numRecords	= (uint)readFile.ReadUInt32();
-					myGMDC.raw.P1[i].identity	= (uint)readFile.ReadUInt32();
+					myGMDC.raw.P1[i].numRecords	= readFile.ReadUInt32();
+					myGMDC.raw.P1[i].identity	= readFile.ReadUInt32();
 					Console.WriteLine("Num Records: " + myGMDC.raw.P1[i].numRecords);
 					Console.WriteLine("Identity: " + myGMDC.raw.P1[i].identity.ToString("X8"));
-					myGMDC.raw.P1[i].repeat		= (uint)readFile.ReadUInt32();
-					myGMDC.raw.P1[i].mod1		= (uint)readFile.ReadUInt32();
-					myGMDC.raw.P1[i].mod2		= (uint)readFile.ReadUInt32();
-					myGMDC.raw.P1[i].dataLength = CheckCount(readFile, (uint)readFile.ReadUInt32(), 1);
+					myGMDC.raw.P1[i].repeat		= readFile.ReadUInt32();
+					myGMDC.raw.P1[i].mod1		= readFile.ReadUInt32();
+					myGMDC.raw.P1[i].mod2		= readFile.ReadUInt32();
+					myGMDC.raw.P1[i].dataLength = CheckCount(readFile, readFile.ReadUInt32(), 1);
 					int refLength = 1;
 					switch (myGMDC.raw.P1[i].mod1) {
 						case 0:
@@ -625,11 +625,11 @@ namespace DownloadOrganiser
 					int blockSize2 = (int)myGMDC.raw.P1[i].dataLength / 4;
 					myGMDC.raw.P1[i].dataList	= new float[blockSize2];
 					for (int j = 0 ; j < blockSize2 ; j++ ) {
-						myGMDC.raw.P1[i].dataList[j] = (float)readFile.ReadSingle();
+						myGMDC.raw.P1[i].dataList[j] = readFile.ReadSingle();
 					}
 
 					Console.WriteLine("blockSize: " + blockSize2);
-					myGMDC.raw.P1[i].arrayCount	= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+					myGMDC.raw.P1[i].arrayCount	= CheckCount(readFile, readFile.ReadUInt32(), 2);
 					Console.WriteLine("refCount: " + myGMDC.raw.P1[i].arrayCount);
 
 					if (myGMDC.blockHeader.version == 4) {
@@ -649,12 +649,12 @@ namespace DownloadOrganiser
 				Console.WriteLine("Finished P1 Parse...");
 
 				// Linkage...
-				myGMDC.raw.p2count		= CheckCount(readFile, (uint)readFile.ReadUInt32(), 4);
+				myGMDC.raw.p2count		= CheckCount(readFile, readFile.ReadUInt32(), 4);
 				Console.WriteLine("p2count: " + myGMDC.raw.p2count);
 				myGMDC.raw.P2			= new DBPFClasses.gmdcP2[myGMDC.raw.p2count];
 				for (int i = 0 ; i < myGMDC.raw.p2count  ; i++ ) {
 					myGMDC.raw.P2[i]			= new DBPFClasses.gmdcP2();
-					myGMDC.raw.P2[i].numListIDs		= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+					myGMDC.raw.P2[i].numListIDs		= CheckCount(readFile, readFile.ReadUInt32(), 2);
 					myGMDC.raw.P2[i].listIDs		= new short[myGMDC.raw.P2[i].numListIDs];
 					Console.WriteLine("  Block A count: " + myGMDC.raw.P2[i].numListIDs);
 					for (int j = 0 ; j < myGMDC.raw.P2[i].numListIDs ; j++ ) {
@@ -664,12 +664,12 @@ namespace DownloadOrganiser
 							readFile.ReadUInt32();
 						}
 					}
-					myGMDC.raw.P2[i].numVertices	= (uint)readFile.ReadUInt32();
-					myGMDC.raw.P2[i].numDataLists	= (uint)readFile.ReadUInt32();
+					myGMDC.raw.P2[i].numVertices	= readFile.ReadUInt32();
+					myGMDC.raw.P2[i].numDataLists	= readFile.ReadUInt32();
 					Console.WriteLine("refArraySize: " + myGMDC.raw.P2[i].numVertices);
 					Console.WriteLine("activeElements: " + myGMDC.raw.P2[i].numDataLists);
 
-					myGMDC.raw.P2[i].count1			= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+					myGMDC.raw.P2[i].count1			= CheckCount(readFile, readFile.ReadUInt32(), 2);
 					myGMDC.raw.P2[i].list1			= new short[myGMDC.raw.P2[i].count1];
 					Console.WriteLine("  Block B count: " + myGMDC.raw.P2[i].count1);
 					for (int j = 0 ; j < myGMDC.raw.P2[i].count1 ; j++ ) {
@@ -680,7 +680,7 @@ namespace DownloadOrganiser
 						}
 					}
 
-					myGMDC.raw.P2[i].count2		= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+					myGMDC.raw.P2[i].count2		= CheckCount(readFile, readFile.ReadUInt32(), 2);
 					myGMDC.raw.P2[i].list2		= new short[myGMDC.raw.P2[i].count2];
 					Console.WriteLine("  Block C count: " + myGMDC.raw.P2[i].count2);
 					for (int j = 0 ; j < myGMDC.raw.P2[i].count2 ; j++ ) { 
@@ -691,7 +691,7 @@ namespace DownloadOrganiser
 						}
 					}
 
-					myGMDC.raw.P2[i].count3		= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+					myGMDC.raw.P2[i].count3		= CheckCount(readFile, readFile.ReadUInt32(), 2);
 					myGMDC.raw.P2[i].list3		= new short[myGMDC.raw.P2[i].count3];
 					Console.WriteLine("  Block C count: " + myGMDC.raw.P2[i].count3);
 					for (int j = 0 ; j < myGMDC.raw.P2[i].count3 ; j++ ) {
@@ -705,17 +705,17 @@ namespace DownloadOrganiser
 				Console.WriteLine("Finished P2 Linkages Parse...");
 
 				// Groups
-				myGMDC.raw.p3count		= CheckCount(readFile, (uint)readFile.ReadUInt32(), 4);
+				myGMDC.raw.p3count		= CheckCount(readFile, readFile.ReadUInt32(), 4);
 				myGMDC.raw.P3			= new DBPFClasses.gmdcP3[myGMDC.raw.p3count];
 				Console.WriteLine("Group Count: " + myGMDC.raw.p3count);
 				for (int i = 0 ; i < myGMDC.raw.p3count ; i++  ) {
 					myGMDC.raw.P3[i]					= new DBPFClasses.gmdcP3();
-					myGMDC.raw.P3[i].primitiveType		= (uint)readFile.ReadUInt32();
-					myGMDC.raw.P3[i].indexP2key			= (uint)readFile.ReadUInt32();
+					myGMDC.raw.P3[i].primitiveType		= readFile.ReadUInt32();
+					myGMDC.raw.P3[i].indexP2key			= readFile.ReadUInt32();
 					myGMDC.raw.P3[i].modelName			= readFile.ReadString();
 					Console.WriteLine("Object name: " + myGMDC.raw.P3[i].modelName);
 
-					myGMDC.raw.P3[i].faceCount			= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+					myGMDC.raw.P3[i].faceCount			= CheckCount(readFile, readFile.ReadUInt32(), 2);
 					Console.WriteLine("  faceCount: " + myGMDC.raw.P3[i].faceCount);
 					myGMDC.raw.P3[i].faceData			= new short[myGMDC.raw.P3[i].faceCount];
 					for (int j = 0 ; j < myGMDC.raw.P3[i].faceCount ; j++ ) {
@@ -728,7 +728,7 @@ namespace DownloadOrganiser
 
 					myGMDC.raw.P3[i].opacity = readFile.ReadInt32();
 					if (myGMDC.blockHeader.version != 1 ) {
-						myGMDC.raw.P3[i].blockBcount			= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+						myGMDC.raw.P3[i].blockBcount			= CheckCount(readFile, readFile.ReadUInt32(), 2);
 						Console.WriteLine("  subset count: " + myGMDC.raw.P3[i].blockBcount);
 						myGMDC.raw.P3[i].blockB					= new short[myGMDC.raw.P3[i].blockBcount];
 						for (int j = 0 ; j < myGMDC.raw.P3[i].blockBcount ; j++ ) {
@@ -758,7 +758,7 @@ namespace DownloadOrganiser
 					myGMDC.raw.P4.transformData[i].tz	= readFile.ReadSingle();
 				}
 
-				myGMDC.raw.P4.numNames					= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+				myGMDC.raw.P4.numNames					= CheckCount(readFile, readFile.ReadUInt32(), 2);
 				myGMDC.raw.P4.names						= new DBPFClasses.namePairs[myGMDC.raw.P4.numNames];
 				for (int i = 0 ; i < myGMDC.raw.P4.numNames ; i++ ) {
 					myGMDC.raw.P4.names[i]							= new DBPFClasses.namePairs();
@@ -768,10 +768,10 @@ namespace DownloadOrganiser
 					Console.WriteLine("  assignedElementName: " + myGMDC.raw.P4.names[i].assignedElementName);
 				}
 
-				myGMDC.raw.P4.vertexCount				= CheckCount(readFile, (uint)readFile.ReadUInt32(), 12);
+				myGMDC.raw.P4.vertexCount				= CheckCount(readFile, readFile.ReadUInt32(), 12);
 				Console.WriteLine("  Vertex Count: " + myGMDC.raw.P4.vertexCount);
 				if (myGMDC.raw.P4.vertexCount != 0) {
-					myGMDC.raw.P4.faceCount				= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+					myGMDC.raw.P4.faceCount				= CheckCount(readFile, readFile.ReadUInt32(), 2);
 					Console.WriteLine("  Face Count: " + myGMDC.raw.P4.faceCount);
 					myGMDC.raw.P4.vertexList				= new float[myGMDC.raw.P4.vertexCount*3];
 					for (int i = 0 ; i < myGMDC.raw.P4.vertexCount * 3 ; i++ ) {
@@ -792,15 +792,15 @@ namespace DownloadOrganiser
 				Console.WriteLine("Finished P4 Model Parse...");
 
 				// Sub-Group graph chunk
-				myGMDC.raw.p5count						= CheckCount(readFile, (uint)readFile.ReadUInt32(), 4);
+				myGMDC.raw.p5count						= CheckCount(readFile, readFile.ReadUInt32(), 4);
 				myGMDC.raw.P5							= new DBPFClasses.gmdcP5[myGMDC.raw.p5count];
 				for (int i = 0 ; i < myGMDC.raw.p5count ; i++ ) {
 					myGMDC.raw.P5[i]					= new DBPFClasses.gmdcP5();
-					myGMDC.raw.P5[i].vertexCount		= CheckCount(readFile, (uint)readFile.ReadUInt32(), 12);
+					myGMDC.raw.P5[i].vertexCount		= CheckCount(readFile, readFile.ReadUInt32(), 12);
 					Console.WriteLine(i + "  Subset Vertex Count: " + myGMDC.raw.P5[i].vertexCount);
 
 					if (myGMDC.raw.P5[i].vertexCount != 0) {
-						myGMDC.raw.P5[i].faceCount		= CheckCount(readFile, (uint)readFile.ReadUInt32(), 2);
+						myGMDC.raw.P5[i].faceCount		= CheckCount(readFile, readFile.ReadUInt32(), 2);
 						Console.WriteLine(i + "  Sub Face Count: " + myGMDC.raw.P5[i].faceCount);
 						myGMDC.raw.P5[i].vertexList		= new DBPFClasses.vertex[myGMDC.raw.P5[i].vertexCount];
 						for (int j = 0 ; j < myGMDC.raw.P5[i].vertexCount ; j++ ) {
@@ -1272,18 +1272,18 @@ namespace DownloadOrganiser
 				int dy = e.Y - last.Y;
 
 				if (e.Button ==  MouseButtons.Right) {
-					camera.AngelY	-= dx / (float) camera.InputRotationScale;
-					camera.AngelX	+= dy / (float) camera.InputRotationScale;
+					camera.AngelY	-= dx / camera.InputRotationScale;
+					camera.AngelX	+= dy / camera.InputRotationScale;
 				}
 
 				if (e.Button ==  MouseButtons.Left) {
-					camera.X -= dx / (float) camera.InputTranslationScale;
-					camera.Y -= dy / (float) camera.InputTranslationScale;
+					camera.X -= dx / camera.InputTranslationScale;
+					camera.Y -= dy / camera.InputTranslationScale;
 				}
 
 				if (e.Button ==  MouseButtons.Middle) {
-					camera.Scale	+= dy / (float) camera.InputScaleScale;
-					camera.AngelZ	+= dx / (float) camera.InputRotationScale;
+					camera.Scale	+= dy / camera.InputScaleScale;
+					camera.AngelZ	+= dx / camera.InputRotationScale;
 				}
 
 				Render();
