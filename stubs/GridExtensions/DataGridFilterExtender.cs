@@ -1,5 +1,5 @@
-// Stand-in for the GridExtensions DataGridFilterExtender component: RefreshFilters makes one
-// filter per column of the grid's table style (on its first call, through FilterFactory), joins
+// Stand-in for the GridExtensions DataGridFilterExtender component: one filter is made per column
+// of the grid's table style (when the style is added, through FilterFactory); RefreshFilters joins
 // their criteria with AND and sets them as RowFilter of the DataView the grid shows. The other
 // properties are only held.
 using System;
@@ -43,7 +43,11 @@ namespace GridExtensions
 		public DataGrid DataGrid
 		{
 			get { return this.dataGrid; }
-			set { this.dataGrid = value; }
+			set
+			{
+				this.dataGrid = value;
+				this.dataGrid.TableStyles.CollectionChanged += new CollectionChangeEventHandler(this.tableStylesChanged);
+			}
 		}
 
 		public FilterPosition FilterBoxPosition
@@ -76,6 +80,15 @@ namespace GridExtensions
 
 		public void EndInit()
 		{
+		}
+
+		// The filters exist as soon as the grid has the table style of the data it shows.
+		private void tableStylesChanged(object sender, CollectionChangeEventArgs e)
+		{
+			if (this.filters == null)
+			{
+				this.RefreshFilters();
+			}
 		}
 
 		public void RefreshFilters()

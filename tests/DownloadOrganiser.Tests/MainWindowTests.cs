@@ -195,6 +195,25 @@ namespace DownloadOrganiser.Tests
 		}
 
 		[Fact]
+		public void BrokenAndOrphanBoxesFilterOnTheFirstTickAfterAStart()
+		{
+			foreach (string[] boxAndShown in new[] { new[] { "checkBox5", "zombie.package" }, new[] { "checkBox6", "sofa.package" } })
+			{
+				DataSet ds = newDatabase("0");
+				add(ds, "zombie.package", "Clothing", 4, Root)["isBroken"] = true;
+				add(ds, "sofa.package", "Buy Mode - Seating", 0, Root)["isOrphan"] = true;
+				add(ds, "door.package", "Build Mode - Doors", 0, Root);
+				DDOForm form = start(ds);
+				CheckBox box = TestProgram.Get<CheckBox>(form, boxAndShown[0]);
+				box.Checked = true;
+				Assert.Equal(new[] { boxAndShown[1] }, shown(form));
+				box.Checked = false;
+				Assert.Equal(3, shown(form).Count);
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void SubFolderComboComesFromTheSavedListFiltersEvenBracketsAndQuotesAndRegenerates()
 		{
 			DataSet ds = newDatabase("0");
